@@ -34,6 +34,18 @@ namespace Tests
         }
 
         [Fact]
+        public void Failed_EEPROM_write_is_not_reported_as_updated()
+        {
+            string folder = devices("FT1");
+
+            // Held open for reading only, the adapter's EEPROM cannot be written.
+            using (new FileStream(Path.Combine(folder, "FT1"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.StartsWith("Could not write X-Series EEPROM data to FTDI.", new EEPROMChecker.EEPROMChecker().checkEEPROM());
+            }
+        }
+
+        [Fact]
         public void No_adapter_cannot_be_reprogrammed()
         {
             devices();

@@ -61,6 +61,7 @@ namespace EEPROMChecker
                 ftStatus = ftdi_device.ReadXSeriesEEPROM(cur_data);
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
+                    ftdi_device.Close();
                     return "Could not read X-Series EEPROM data from FTDI.\nStatus code: " + ftStatus;
                 }
 
@@ -102,7 +103,12 @@ namespace EEPROMChecker
                     // Only the fields listed in the comparison are overwritten; every other EEPROM
                     // field keeps the value just read, which is why the write reuses cur_data
                     // rather than ee_data.
-                    ftdi_device.WriteXSeriesEEPROM(cur_data);
+                    ftStatus = ftdi_device.WriteXSeriesEEPROM(cur_data);
+                    if (ftStatus != FTDI.FT_STATUS.FT_OK)
+                    {
+                        ftdi_device.Close();
+                        return "Could not write X-Series EEPROM data to FTDI.\nStatus code: " + ftStatus;
+                    }
                 }
 
                 ftdi_device.Close();
@@ -110,8 +116,9 @@ namespace EEPROMChecker
             }
             catch (Exception e)
             {
-                // Any exception from the driver wrapper ends up here, and the device is not closed
-                // on this path.
+                // Any exception from the driver wrapper ends up here, and the device is closed on
+                // this path too.
+                ftdi_device.Close();
                 return "Could not reprogram FTDI: " + e.Message;
             }
         }

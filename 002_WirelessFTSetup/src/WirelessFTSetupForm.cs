@@ -100,7 +100,7 @@ namespace Wireless_FT_Setup
                                     buffer += com.ReadExisting();
                                     System.Threading.Thread.Sleep(10);
                                     tryNum++;
-                                    if (tryNum >= 5) {
+                                    if (tryNum >= 5 && !buffer.EndsWith(">")) {
                                         com.Close();
                                         throw new Exception("COM port is not a Wireless F/T");
                                     }
@@ -197,9 +197,18 @@ namespace Wireless_FT_Setup
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            base.OnFormClosing(e);
             if (m_serialPort != null && m_serialPort.IsOpen)
             {
-                m_serialPort.Write("T ON\r\n");
+                // A sensor unplugged while connected can no longer take the command.
+                try
+                {
+                    m_serialPort.Write("T ON\r\n");
+                }
+                catch (Exception)
+                {
+
+                }
                 m_serialPort.Close();
             }
         }

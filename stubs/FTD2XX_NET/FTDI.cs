@@ -1,7 +1,8 @@
 // Stand-in for FTDI's D2XX driver wrapper (FTD2XX_NET), which cannot be had here. It holds only
 // what EEPROMChecker calls. The attached adapters are files: the folder named by FTD2XX_DEVICES
 // holds one file per adapter, named by its serial number, whose text is the EEPROM's fields as
-// Name=Value lines.
+// Name=Value lines. While an adapter's file is held open for reading only, its EEPROM cannot be
+// written.
 using System;
 using System.Globalization;
 using System.IO;
@@ -16,7 +17,8 @@ namespace FTD2XX_NET
         {
             FT_OK,
             FT_DEVICE_NOT_FOUND,
-            FT_DEVICE_NOT_OPENED
+            FT_DEVICE_NOT_OPENED,
+            FT_EEPROM_WRITE_FAILED
         }
 
         public class FT_DEVICE_INFO_NODE
@@ -101,8 +103,15 @@ namespace FTD2XX_NET
             {
                 return FT_STATUS.FT_DEVICE_NOT_OPENED;
             }
-            File.WriteAllLines(m_device, typeof(FT_XSERIES_EEPROM_STRUCTURE).GetFields()
-                .Select(f => f.Name + "=" + Convert.ToString(f.GetValue(eeprom), CultureInfo.InvariantCulture)));
+            try
+            {
+                File.WriteAllLines(m_device, typeof(FT_XSERIES_EEPROM_STRUCTURE).GetFields()
+                    .Select(f => f.Name + "=" + Convert.ToString(f.GetValue(eeprom), CultureInfo.InvariantCulture)));
+            }
+            catch (IOException)
+            {
+                return FT_STATUS.FT_EEPROM_WRITE_FAILED;
+            }
             return FT_STATUS.FT_OK;
         }
 
